@@ -1,0 +1,6 @@
+namespace Shared.Storage.Sqlite.DocumentDb
+{
+	public class SqliteDocumentDatabaseProvider
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Shared.Storage.Sequences
+{
+	public interface ISequence
+	{
+	}
+}
