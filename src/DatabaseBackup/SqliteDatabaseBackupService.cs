@@ -56,21 +56,27 @@ namespace Shared.Storage.Sqlite.DatabaseBackup
 
 					Directory.CreateDirectory(tempPath);
 					// Written to a random temp file and moved in only when complete, so a failed
-					// backup never leaves a partial file at the target.
+					// backup never leaves a partial file at the target; a failed attempt's temp file is deleted.
 					var tempFile = Path.Combine(tempPath, Path.GetRandomFileName());
-
-					using (var source = new SqliteConnection(connectionInfo.ConnectionString))
-					using (var destination = new SqliteConnection(_sqliteConnectionStringFactory.CreateConnectionString(tempFile, password, true)))
+					try
 					{
-						await source.OpenAsync(connectionInfo.Password, false, cancellationToken).ConfigureAwait(false);
-						await destination.OpenAsync(password, false, cancellationToken).ConfigureAwait(false);
+						using (var source = new SqliteConnection(connectionInfo.ConnectionString))
+						using (var destination = new SqliteConnection(_sqliteConnectionStringFactory.CreateConnectionString(tempFile, password, true)))
+						{
+							await source.OpenAsync(connectionInfo.Password, false, cancellationToken).ConfigureAwait(false);
+							await destination.OpenAsync(password, false, cancellationToken).ConfigureAwait(false);
 
-						// Online backup API, so the source may stay in use while it is copied; the
-						// destination gets the given password.
-						source.BackupDatabase(destination);
+							// Online backup API, so the source may stay in use while it is copied; the
+							// destination gets the given password.
+							source.BackupDatabase(destination);
+						}
+
+						File.Move(tempFile, backupPath);
 					}
-
-					File.Move(tempFile, backupPath);
+					finally
+					{
+						File.Delete(tempFile);
+					}
 				}, x => x.SqliteErrorCode == 5 /*database is locked*/, 3, System.TimeSpan.FromSeconds(5), true, cancellationToken: cancellationToken);
 			}
 		}
