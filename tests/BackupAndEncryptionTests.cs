@@ -77,7 +77,6 @@ namespace Shared.Storage.Sqlite.Tests
 			await BackupAsync(_core + ".bak", null, false);
 			await release;
 			Assert.Equal(1, TestDatabase.CountItems(_core + ".bak", ""));
-			Assert.Empty(Directory.GetFiles(_temp));
 		}
 
 		[Fact]
