@@ -22,7 +22,7 @@ namespace Shared.Storage.Sqlite.DatabaseInitialization
 		private readonly SqliteDatabaseUpdateProviderFactory _providerFactory;
 		private readonly TempFileHandler _tempFileHandler;
 		private readonly ISqliteDatabaseProvider _provider;
-		private readonly SqliteSqlDatabaseProvider _databaseProvider2;
+		private readonly SqliteSqlDatabaseProvider _sqlDatabaseProvider;
 		private readonly SqliteDatabase _database;
 		private readonly SqlConnectionInfo _connectionInfo;
 
@@ -34,16 +34,16 @@ namespace Shared.Storage.Sqlite.DatabaseInitialization
 			SqliteDatabaseUpdateProviderFactory providerFactory,
 			TempFileHandler tempFileHandler,
 			ISqliteDatabaseProvider provider, 
-			SqliteSqlDatabaseProvider databaseProvider2,
+			SqliteSqlDatabaseProvider sqlDatabaseProvider,
 			SqlConnectionInfo connectionInfo)
 		{
 			_providerFactory = providerFactory;
 			_tempFileHandler = tempFileHandler;
 			_provider = provider;
-			_databaseProvider2 = databaseProvider2;
+			_sqlDatabaseProvider = sqlDatabaseProvider;
 			// A non-pooled database, so closing a connection releases the file before it is copied
 			// or moved.
-			_database = databaseProvider2.GetNonConnectionPooledDatabase(connectionInfo);
+			_database = sqlDatabaseProvider.GetNonConnectionPooledDatabase(connectionInfo);
 			_connectionInfo = connectionInfo;
 
 			DatabasePath = provider.GetDatabasePath(_connectionInfo.ConnectionString);
@@ -62,7 +62,7 @@ namespace Shared.Storage.Sqlite.DatabaseInitialization
 
 		public Task CloseConnectionPoolAsync(CancellationToken cancellationToken)
 		{
-			return _databaseProvider2.CloseConnectionPoolAsync(cancellationToken);
+			return _sqlDatabaseProvider.CloseConnectionPoolAsync(cancellationToken);
 		}
 
 		public IDatabaseQueryable StartUpdate()

@@ -13,21 +13,21 @@ namespace Shared.Storage.Sqlite.DatabaseInitialization
 	{
 		private readonly TempFileHandler _tempFileHandler;
 		private readonly ISqliteDatabaseProvider _provider;
-		private readonly SqliteSqlDatabaseProvider _databaseProvider2;
+		private readonly SqliteSqlDatabaseProvider _sqlDatabaseProvider;
 
 		public SqliteDatabaseUpdateProviderFactory(
 			TempFileHandler tempFileHandler,
 			ISqliteDatabaseProvider provider,
-			SqliteSqlDatabaseProvider databaseProvider2)
+			SqliteSqlDatabaseProvider sqlDatabaseProvider)
 		{
 			_tempFileHandler = tempFileHandler;
 			_provider = provider;
-			_databaseProvider2 = databaseProvider2;
+			_sqlDatabaseProvider = sqlDatabaseProvider;
 		}
 
 		public virtual IDatabaseUpdaterProvider Create(SqlConnectionInfo connectionInfo)
 		{
-			return new SqliteDatabaseUpdateProvider(this, _tempFileHandler, _provider, _databaseProvider2, connectionInfo);
+			return new SqliteDatabaseUpdateProvider(this, _tempFileHandler, _provider, _sqlDatabaseProvider, connectionInfo);
 		}
 	}
 }
