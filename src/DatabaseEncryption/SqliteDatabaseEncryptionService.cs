@@ -21,18 +21,18 @@ namespace Shared.Storage.Sqlite.DatabaseEncryption
 		private readonly IGlobalAppSettingsSnapshot _appSettingsSnapshot;
 		private readonly SqliteActivityReportDatabaseProvider _sqlActivityReportDatabaseProvider;
 		private readonly SqliteDocumentDatabaseConnectionInfoProvider _sqlDocumentDatabaseConnectionInfoProvider;
-		private readonly ISqliteConnectionStringFactory _isqLiteConnectionStringFactory;
+		private readonly ISqliteConnectionStringFactory _sqliteConnectionStringFactory;
 
 		public SqliteDatabaseEncryptionService(
 			IGlobalAppSettingsSnapshot appSettingsSnapshot, 
 			SqliteActivityReportDatabaseProvider sqlActivityReportDatabaseProvider, 
 			SqliteDocumentDatabaseConnectionInfoProvider sqlDocumentDatabaseConnectionInfoProvider,
-			ISqliteConnectionStringFactory isqLiteConnectionStringFactory)
+			ISqliteConnectionStringFactory sqliteConnectionStringFactory)
 		{
 			_appSettingsSnapshot = appSettingsSnapshot;
 			_sqlActivityReportDatabaseProvider = sqlActivityReportDatabaseProvider;
 			_sqlDocumentDatabaseConnectionInfoProvider = sqlDocumentDatabaseConnectionInfoProvider;
-			_isqLiteConnectionStringFactory = isqLiteConnectionStringFactory;
+			_sqliteConnectionStringFactory = sqliteConnectionStringFactory;
 		}
 
 		public async Task<bool> CheckPasswordAsync(string password, CancellationToken cancellationToken)
@@ -170,7 +170,7 @@ namespace Shared.Storage.Sqlite.DatabaseEncryption
 			if (File.Exists(path))
 				throw new InvalidOperationException($"File {path} already exists.");
 
-			using (var connection = new SqliteConnection(_isqLiteConnectionStringFactory.CreateConnectionString(path, password, true)))
+			using (var connection = new SqliteConnection(_sqliteConnectionStringFactory.CreateConnectionString(path, password, true)))
 			{
 				await connection.OpenAsync(password, true, cancellationToken).ConfigureAwait(false);
 			}
