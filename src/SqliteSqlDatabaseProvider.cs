@@ -3,6 +3,7 @@ using System.Data.Common;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
+using SQLitePCL;
 using Oblatix.ManicTime.Shared.Database;
 using Shared.Storage.Databases.Sql;
 using Shared.Storage.DocumentDb.Sql;
@@ -52,9 +53,9 @@ namespace Shared.Storage.Sqlite
 		{
 			switch ((ex as SqliteException)?.SqliteErrorCode)
 			{
-				case 5:
+				case raw.SQLITE_BUSY:
 					return SqlDatabaseExceptionType.DatabaseLocked;
-				case 26:
+				case raw.SQLITE_NOTADB:
 					return SqlDatabaseExceptionType.WrongPassword;
 				default:
 					return null;

@@ -4,6 +4,7 @@ using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.Database;
 using Oblatix.ManicTime.Shared.Helpers;
 using Microsoft.Data.Sqlite;
+using SQLitePCL;
 using Shared.Storage.DatabaseBackup;
 using Shared.Storage.Sqlite.DocumentDb;
 using Shared.Storage.Sqlite.Reporting.ActivityReport;
@@ -38,7 +39,7 @@ namespace Shared.Storage.Sqlite.DatabaseBackup
 				Storage.DocumentDb.Sql.SqlConnectionInfo connectionInfo,
 				string backupPath)
 			{
-				// Each attempt is retried on SQLite error 5, up to 3 times, 5 seconds apart.
+				// Each attempt is retried while the database is busy, up to 3 times, 5 seconds apart.
 				await TaskHelper.PerformTaskWithRetryAsync<SqliteException>(async () =>
 				{
 					if (backupPath == null)
@@ -77,7 +78,7 @@ namespace Shared.Storage.Sqlite.DatabaseBackup
 					{
 						File.Delete(tempFile);
 					}
-				}, x => x.SqliteErrorCode == 5 /*database is locked*/, 3, System.TimeSpan.FromSeconds(5), true, cancellationToken: cancellationToken);
+				}, x => x.SqliteErrorCode == raw.SQLITE_BUSY, 3, System.TimeSpan.FromSeconds(5), true, cancellationToken: cancellationToken);
 			}
 		}
 	}

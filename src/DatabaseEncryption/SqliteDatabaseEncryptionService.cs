@@ -7,6 +7,7 @@ using Oblatix.ManicTime.Shared.Database;
 using Oblatix.ManicTime.Shared.AppSettings;
 using Oblatix.ManicTime.Shared.Logging;
 using Microsoft.Data.Sqlite;
+using SQLitePCL;
 using Shared.Storage.DatabaseEncryption;
 using Shared.Storage.Sqlite.DocumentDb;
 using Shared.Storage.Sqlite.Reporting.ActivityReport;
@@ -52,7 +53,7 @@ namespace Shared.Storage.Sqlite.DatabaseEncryption
 						await connection.OpenAsync(connectionInfo.Password, true, cancellationToken).ConfigureAwait(false);
 						return true;
 					}
-					catch (SqliteException x) when (x.SqliteErrorCode == 26)
+					catch (SqliteException x) when (x.SqliteErrorCode == raw.SQLITE_NOTADB)
 					{
 						return false;
 					}
