@@ -1,11 +1,14 @@
+using System;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using Oblatix.ManicTime.Shared;
 using Oblatix.ManicTime.Shared.Database;
 using Oblatix.ManicTime.Shared.Helpers;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;
 using Shared.Storage.DatabaseBackup;
+using Shared.Storage.DocumentDb.Sql;
 using Shared.Storage.Sqlite.DocumentDb;
 using Shared.Storage.Sqlite.Reporting.ActivityReport;
 
@@ -27,7 +30,7 @@ namespace Shared.Storage.Sqlite.DatabaseBackup
 			_activityReportDatabaseProvider = activityReportDatabaseProvider;
 		}
 
-		public async System.Threading.Tasks.Task BackupAsync(string coreDatabaseBackupPath,
+		public async Task BackupAsync(string coreDatabaseBackupPath,
 			string reportDatabaseBackupPath, string tempPath, bool overwriteOld, string password,
 			CancellationToken cancellationToken)
 		{
@@ -35,8 +38,8 @@ namespace Shared.Storage.Sqlite.DatabaseBackup
 			await BackupDatabaseAsync(_activityReportDatabaseProvider.ConnectionInfo, reportDatabaseBackupPath).ConfigureAwait(false);
 			await BackupDatabaseAsync(_documentDatabaseConnectionInfoProvider.ConnectionInfo, coreDatabaseBackupPath).ConfigureAwait(false);
 
-			async System.Threading.Tasks.Task BackupDatabaseAsync(
-				Storage.DocumentDb.Sql.SqlConnectionInfo connectionInfo,
+			async Task BackupDatabaseAsync(
+				SqlConnectionInfo connectionInfo,
 				string backupPath)
 			{
 				// Each attempt is retried while the database is busy, up to 3 times, 5 seconds apart.
@@ -78,7 +81,7 @@ namespace Shared.Storage.Sqlite.DatabaseBackup
 					{
 						File.Delete(tempFile);
 					}
-				}, x => x.SqliteErrorCode == raw.SQLITE_BUSY, 3, System.TimeSpan.FromSeconds(5), true, cancellationToken: cancellationToken);
+				}, x => x.SqliteErrorCode == raw.SQLITE_BUSY, 3, TimeSpan.FromSeconds(5), true, cancellationToken: cancellationToken);
 			}
 		}
 	}

@@ -9,6 +9,7 @@ using Oblatix.ManicTime.Shared.Logging;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;
 using Shared.Storage.DatabaseEncryption;
+using Shared.Storage.DocumentDb.Sql;
 using Shared.Storage.Sqlite.DocumentDb;
 using Shared.Storage.Sqlite.Reporting.ActivityReport;
 
@@ -109,12 +110,12 @@ namespace Shared.Storage.Sqlite.DatabaseEncryption
 			await EncryptDatabaseAsync(newPassword, _sqlActivityReportDatabaseProvider.ConnectionInfo, cancellationToken).ConfigureAwait(false);
 		}
 
-		private Task EncryptDatabaseAsync(string newPassword, Storage.DocumentDb.Sql.SqlConnectionInfo connectionInfo, CancellationToken cancellationToken)
+		private Task EncryptDatabaseAsync(string newPassword, SqlConnectionInfo connectionInfo, CancellationToken cancellationToken)
 		{
 			return SetPasswordAsync(connectionInfo, _appSettingsSnapshot.TempDir(), newPassword, cancellationToken);
 		}
 
-		private async Task SetPasswordAsync(Storage.DocumentDb.Sql.SqlConnectionInfo connectionInfo, string tempDir, string newPassword, CancellationToken cancellationToken)
+		private async Task SetPasswordAsync(SqlConnectionInfo connectionInfo, string tempDir, string newPassword, CancellationToken cancellationToken)
 		{
 			var cs = new SqliteConnectionStringBuilder(connectionInfo.ConnectionString);
 			var databasePath = cs.DataSource;
